@@ -373,7 +373,7 @@ namespace QuataRex
             return true;
         }
 
-        protected static object FormatError(string type, string msg, short rc)
+        public static object FormatError(string type, string msg, short rc)
         {
             return new server_response(type, msg, rc);
         }

@@ -1,0 +1,5 @@
+/// <summary>
+/// Base of the U2F requests; it adds no members.
+/// </summary>
+public class Request {
+}
