@@ -10,8 +10,8 @@ using System.Xml.Linq;
 using Xunit;
 
 /// <summary>
-/// Serves temporary copies of the site, each with its own Web.config settings, at /on, /off and
-/// /noaccount, and the stand-in AuthServer at /AuthServer, with nginx and fastcgi-mono-server4.
+/// Serves temporary copies of the site, each with its own Web.config settings, at /on, /off (some
+/// switches off, the AuthServer out of reach) and /noaccount, and the stand-in AuthServer at /AuthServer, with nginx and fastcgi-mono-server4.
 /// </summary>
 public class SiteHost : IDisposable
 {
@@ -25,8 +25,11 @@ public class SiteHost : IDisposable
 		while (!File.Exists (Path.Combine (root, "src", "Security.csproj")))
 			root = Path.GetDirectoryName (root.TrimEnd ('/'));
 		var sites = new Dictionary<string, Dictionary<string, string>> {
-			["on"] = new Dictionary<string, string> { ["Access.AllowIvr"] = "true" },
-			["off"] = new Dictionary<string, string> (),
+			["on"] = new Dictionary<string, string> { ["Access.AllowIvr"] = "true", ["Server.SessionTokenLifeMinutes"] = "45" },
+			["off"] = new Dictionary<string, string> {
+				["Access.AllowSendPasscode"] = "false",
+				["Server.RESTEndPoint"] = "http://127.0.0.1:" + FreePort () + "/AuthServer/REST/U2F/U2FServer.aspx",
+			},
 			["noaccount"] = new Dictionary<string, string> { ["Server.CompanyAccount"] = null },
 		};
 		var applications = "/AuthServer:" + Path.Combine (root, "stubs", "AuthServer") + "/";
@@ -38,7 +41,8 @@ public class SiteHost : IDisposable
 				Directory.CreateDirectory (Path.GetDirectoryName (copy));
 				File.Copy (file, copy);
 			}
-			site.Value ["Server.RESTEndPoint"] = Url ("/AuthServer/REST/U2F/U2FServer.aspx");
+			if (!site.Value.ContainsKey ("Server.RESTEndPoint"))
+				site.Value ["Server.RESTEndPoint"] = Url ("/AuthServer/REST/U2F/U2FServer.aspx");
 			var config = XDocument.Load (Path.Combine (src, "Web.config"));
 			foreach (var setting in config.Descendants ("add").Where (a => a.Attribute ("key") != null).ToList ())
 				if (site.Value.TryGetValue (setting.Attribute ("key").Value, out var value)) {

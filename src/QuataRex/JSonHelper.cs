@@ -113,7 +113,7 @@ namespace QuataRex
                             !requestType.Equals("provision_oath_device") &&
                             !requestType.Equals("provision_push_device") &&
                             !requestType.Equals("is_session_token_valid") && !requestType.Equals("validate_user") &&
-                            !CheckMobileSessionToken(username))
+                            !CheckMobileSessionToken(o.sessionToken == null ? string.Empty : o.sessionToken.ToString()))
                         {
                             processedResponse = FormatError("generic", "bad token", 9922); // bad token
                             var poutput = (JObject)JToken.FromObject(processedResponse);
