@@ -192,14 +192,14 @@ public class CryptoUtil	{
 
 	static public byte[] hexStringToByteArray(string s)
 	{
-		// A 65-character string skips its first two-character pair, then 32 bytes are read from
-		// the following 64 digits.
+		// A 65-character string skips its first character, then 32 bytes are read from the
+		// following 64 digits.
 		int offset = s.Length == 65 ? 1 : 0;
 		byte[] b = new byte[32];
 
 		for (int i = 0; i < 32; i++) {
-			b [i] = (byte)((getByteAt(s, 2*(i+offset)) << 4) |
-			               getByteAt (s, 2*(i+offset) + 1));
+			b [i] = (byte)((getByteAt(s, 2*i+offset) << 4) |
+			               getByteAt (s, 2*i+offset + 1));
 		}
 
 		return b;
