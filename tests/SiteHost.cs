@@ -72,8 +72,10 @@ http {{
 		Start ("fastcgi-mono-server4", $"/applications={applications} /socket=tcp:127.0.0.1:{fastcgiPort}");
 		Start ("nginx", $"-c {Folder}/nginx.conf -p {Folder}");
 		for (var tries = 0; Send ("GET", "/AuthServer/ready", null).Status != 200; tries++) {
-			if (tries == 120)
+			if (tries == 120) {
+				Dispose ();
 				throw new Exception ("the host did not start");
+			}
 			Thread.Sleep (500);
 		}
 	}
