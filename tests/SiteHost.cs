@@ -11,7 +11,8 @@ using Xunit;
 
 /// <summary>
 /// Serves temporary copies of the site, each with its own Web.config settings, at /on, /off (some
-/// switches off, the AuthServer out of reach) and /noaccount, and the stand-in AuthServer at /AuthServer, with nginx and fastcgi-mono-server4.
+/// switches off, the AuthServer out of reach) and /noaccount, and the stand-in AuthServer at
+/// /AuthServer, with nginx and fastcgi-mono-server4.
 /// </summary>
 public class SiteHost : IDisposable
 {
