@@ -44,8 +44,8 @@ public class CryptoUtil	{
 	}
 
 	/// <summary>
-	/// Returns the first HMAC-SHA256 signature of the counter, with its 32 bytes overwritten by a
-	/// folded second HMAC value.
+	/// Returns the folded second HMAC value, keyed with the folded key over the full-key HMAC-SHA256
+	/// signature of the counter, in a 32-byte array.
 	/// </summary>
 	public static byte[] ConstructOTP (byte[] K, UInt64 C)	{
 		uint K_fc = 0;
@@ -83,7 +83,7 @@ public class CryptoUtil	{
 		
 		hmac256.Clear ();
 		hmac256 = new HMACSHA256 (kInitU);
-		byte[] temp = hmac256.ComputeHash (c);
+		byte[] temp = hmac256.ComputeHash (signatureArr);
 		
 		int i2;
 		for (int i = 0; i < temp.Length; i += 4) {
@@ -93,7 +93,7 @@ public class CryptoUtil	{
 			K_fc += (uint)i2;
 		}
 
-		// The signature array is reused as the output buffer, so its HMAC content is lost.
+		// The signature array is reused as the output buffer.
 		return ToByteArray (K_fc, ref signatureArr);
 	}
 

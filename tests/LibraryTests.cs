@@ -52,6 +52,9 @@ public class ConstructOTPTests
 		Assert.Equal (32, first.Length);
 		Assert.Equal (first, CryptoUtil.ConstructOTP (key, 1));
 		Assert.NotEqual (first, CryptoUtil.ConstructOTP (key, 2));
+		// Same words in another order: the folded key is the same, the full key is not.
+		var reordered = CryptoUtil.hexStringToByteArray ("040506070001020308090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f");
+		Assert.NotEqual (first, CryptoUtil.ConstructOTP (reordered, 1));
 	}
 }
 

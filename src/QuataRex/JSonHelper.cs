@@ -160,6 +160,7 @@ namespace QuataRex
             {
                 if (requestType.Equals("validate_u2f_user") || requestType.Equals("validate_user"))
                 {
+                    jsonIn.Remove("sessionTokenDurationMinutes");
                     jsonIn.Add(new JProperty("sessionTokenDurationMinutes", GetSessionTokenLife()));
                 }
                 /*
@@ -231,7 +232,7 @@ namespace QuataRex
                                  @"""spAccountLoginName"": """ + ServerCompanyAccount + @"""," +
                                  @"""spAccountLoginKey"": """ + ServerCompanyAccountKey + @"""," +
                                  @"""type"": ""is_session_token_valid""," +
-                                 @"""sessionToken"": """ + sessionToken + @"""" +
+                                 @"""sessionToken"": " + JsonConvert.ToString(sessionToken) +
                                  @"}";
 
                 string response;
@@ -266,9 +267,9 @@ namespace QuataRex
                 @"""spAccountLoginName"": """ + ServerCompanyAccount + @"""," +
 @"""spAccountLoginKey"": """ + ServerCompanyAccountKey + @"""," +
 @"""type"": ""create_session_token""," +
-@"""pw"": """ + pw + @"""," +
+@"""pw"": " + JsonConvert.ToString(pw) + @"," +
 @"""sessionTokenDurationMinutes"": " + GetSessionTokenLife() + @"," +
-@"""username"": """ + username + @"""" +
+@"""username"": " + JsonConvert.ToString(username) +
 @"}";
 
                 string response;
