@@ -88,7 +88,7 @@ namespace QuataRex
 			case TAP_AUTH_RESPONSE:
 			case UPDATE_USER_ACCOUNT:
 		    case PROVISION_PUSH_DEVICE: return AllowPushResponse();
-		    case IVR_PUSH: return AllowAllowIvr();
+		    case IVR_PUSH: return AllowIvr();
     		}
 
     		return false;			
@@ -102,10 +102,7 @@ namespace QuataRex
 			return GetBoolConfigParameter("Access.AllowPushResponse");
 		}
 
-		/// <summary>
-		/// Reads the key Access.AllowIvr even though the method name repeats Allow.
-		/// </summary>
-		public static bool AllowAllowIvr() {
+		public static bool AllowIvr() {
 			return GetBoolConfigParameter("Access.AllowIvr");
 		}
 
@@ -150,11 +147,11 @@ namespace QuataRex
 		/// the cost of reading the file per request.
 		/// </summary>
 		private static bool GetBoolConfigParameter(string parameter) {
-	        System.Configuration.Configuration rootWebConfig1 = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration("~");
+	        System.Configuration.Configuration rootWebConfig = System.Web.Configuration.WebConfigurationManager.OpenWebConfiguration("~");
 	        // An empty appSettings section, a missing key or an empty value all yield false.
-	        if (rootWebConfig1.AppSettings.Settings.Count > 0)
+	        if (rootWebConfig.AppSettings.Settings.Count > 0)
 	        {
-	            KeyValueConfigurationElement customSetting = rootWebConfig1.AppSettings.Settings[parameter];
+	            KeyValueConfigurationElement customSetting = rootWebConfig.AppSettings.Settings[parameter];
 	            if (customSetting != null)
 	            {
 	                if ( !string.IsNullOrEmpty(customSetting.Value) )
