@@ -21,9 +21,7 @@ public class Crypto
 		ICryptoTransform transform = myProvider.CreateEncryptor ();
 		// TransformFinalBlock applies the provider's default padding, so output length rounds up
 		// to a whole 8-byte block.
-		byte[] EncryptedData = transform.TransformFinalBlock (clearBytes, 0, clearBytes.Length);
-		
-		return EncryptedData;
+		return transform.TransformFinalBlock (clearBytes, 0, clearBytes.Length);
 	}
 	
 	public byte[] Decrypt (byte[] encryptBytes, byte[] keyBytes, byte[] ivBytes)
@@ -32,8 +30,6 @@ public class Crypto
 		myProvider.IV = ivBytes;
 		
 		ICryptoTransform transform = myProvider.CreateDecryptor ();
-		byte[] ClearBytes = transform.TransformFinalBlock (encryptBytes, 0, encryptBytes.Length);
-		
-		return ClearBytes;
+		return transform.TransformFinalBlock (encryptBytes, 0, encryptBytes.Length);
 	}
 }

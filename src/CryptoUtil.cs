@@ -3,8 +3,8 @@ using System.Security.Cryptography;
 using System.Text;
 
 public class CryptoUtil	{
-	private static uint ellipticCurveA = 0xffffffff;
-	private static uint ellipticCurveB = 0xfffffffd;
+	private static uint keySumOffset = 0xffffffff;
+	private static uint keySumModulus = 0xfffffffd;
 
 	/// <summary>
 	/// A null key throws here rather than producing an HMAC over an empty key.
@@ -65,19 +65,19 @@ public class CryptoUtil	{
 		signatureArr = hmac256.ComputeHash (c);
 
 		int j = 0;
-		long K_init = ellipticCurveA;
+		long K_init = keySumOffset;
 
 		// Reads the key in 4-byte big-endian words, so the key length must be a multiple of 4 or
 		// CopyToInt reads past the end.
 		for (int i=0; i<k.Length; i+=4)		
 		{
 			j = CopyToInt (ref k, i);
-			K_init = (K_init + j) % ellipticCurveB;
+			K_init = (K_init + j) % keySumModulus;
 		}
 		
 		// Maps the sum back to a value in the range below the modulus before it is stored as a
 		// uint.
-		j = K_init >= ellipticCurveA ? (int)(K_init - ellipticCurveA) : (int)(K_init - ellipticCurveA + ellipticCurveB);
+		j = K_init >= keySumOffset ? (int)(K_init - keySumOffset) : (int)(K_init - keySumOffset + keySumModulus);
 		
 		ToByteArray ((uint)j, ref kInitU);
 		
@@ -85,12 +85,10 @@ public class CryptoUtil	{
 		hmac256 = new HMACSHA256 (kInitU);
 		byte[] temp = hmac256.ComputeHash (signatureArr);
 		
-		int i2;
 		for (int i = 0; i < temp.Length; i += 4) {
-			i2 = CopyToInt (ref temp, i);
 			// Unsigned addition wraps modulo 2^32, so the eight words of the 32-byte HMAC fold
 			// into one uint.
-			K_fc += (uint)i2;
+			K_fc += (uint)CopyToInt (ref temp, i);
 		}
 
 		// The signature array is reused as the output buffer.
@@ -135,21 +133,19 @@ public class CryptoUtil	{
 	{
 		RNGCryptoServiceProvider provider=new RNGCryptoServiceProvider();
 		
-		byte[] InitMatrix = new byte[4];
+		byte[] randomBytes = new byte[4];
 		
-		provider.GetBytes(InitMatrix);
+		provider.GetBytes(randomBytes);
 		
 		// BitConverter uses machine byte order, which is harmless for random bytes.
-		uint num = BitConverter.ToUInt32(InitMatrix,0);
-
-		return num;
+		return BitConverter.ToUInt32(randomBytes,0);
 	}
 
 
 	static public string BYTE_TO_HEX_STRING(byte value)
 	{
-		string specialStrings="0123456789ABCDEF";
-		return specialStrings.Substring(((value>>4)&0x0F),1)+specialStrings.Substring((value&0x0F),1);
+		string hexDigits="0123456789ABCDEF";
+		return hexDigits.Substring(((value>>4)&0x0F),1)+hexDigits.Substring((value&0x0F),1);
 	}
 
 	static public string toHexString(byte[] arr)
