@@ -100,9 +100,8 @@ namespace QuataRex
                             sp.Response.StatusCode = 403;
 
                             processedResponse = FormatError(requestType, " Request type is not authorized. Change confguration settings to permit this request type.", 9666);
-                            var poutput = (JObject)JToken.FromObject(processedResponse);
                             Logging.WriteTraceFile(username, "[MobileApiConnector] Process Request:  Request type is not authorized. Change confguration settings to permit this request type");
-                            return poutput.ToString();
+                            return JToken.FromObject(processedResponse).ToString();
                         }
 
                         /*
@@ -116,9 +115,8 @@ namespace QuataRex
                             !CheckMobileSessionToken(o.sessionToken == null ? string.Empty : o.sessionToken.ToString()))
                         {
                             processedResponse = FormatError("generic", "bad token", 9922); // bad token
-                            var poutput = (JObject)JToken.FromObject(processedResponse);
                             Logging.WriteTraceFile(username, "[MobileApiConnector] Process Request: bad token");
-                            return poutput.ToString();
+                            return JToken.FromObject(processedResponse).ToString();
                         }
                         /*
                          * Step 5 process user business request
@@ -139,7 +137,7 @@ namespace QuataRex
                 return jstring;
             }
 
-            var output = (JObject)JToken.FromObject(processedResponse);
+            var output = JToken.FromObject(processedResponse);
             Logging.WriteTraceFile(username, "[MobileApiConnector] Process Request (object) " + requestType + " \nResponse:\n" +
                                            output);
             return output.ToString();
